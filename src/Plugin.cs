@@ -16,7 +16,7 @@ using VikingLib.Stats;
 using VikingLib.UI.Hub;
 using VikingLib.UI.Hub.Core;
 using VikingNutrition.Achievements;
-using VikingNutrition.Configuration;
+using VikingNutrition.Config;
 using VikingNutrition.Core;
 using VikingNutrition.Data;
 using VikingNutrition.UI;

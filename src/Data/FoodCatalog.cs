@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using VikingLib.Stats;
-using VikingNutrition.Configuration;
+using VikingNutrition.Config;
 
 namespace VikingNutrition.Data
 {
