@@ -178,7 +178,7 @@ namespace VikingNutrition
                 NutritionManager.ClearAllNutritionModifiers(Player.m_localPlayer);
             }
 
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(ModGuid);
             _harmony = null;
         }
 
