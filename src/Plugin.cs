@@ -242,9 +242,9 @@ namespace VikingNutrition
             CharacterStatType mappedType;
             switch (vitalKey)
             {
-                case "Health": mappedType = CharacterStatType.Health; break;
-                case "Stamina": mappedType = CharacterStatType.Stamina; break;
-                case "Eitr": mappedType = CharacterStatType.Eitr; break;
+                case "Health": mappedType = CharacterStatType.MaxHealth; break;
+                case "Stamina": mappedType = CharacterStatType.MaxStamina; break;
+                case "Eitr": mappedType = CharacterStatType.MaxEitr; break;
                 default: return;
             }
 
