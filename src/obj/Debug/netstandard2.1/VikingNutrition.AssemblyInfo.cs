@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("VikingNutrition")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+9062b75175a13c6ddf134841a705d6441c51ef41")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+f2485012d2289f177a2e0890c57070ae2f5867eb")]
 [assembly: System.Reflection.AssemblyProductAttribute("VikingNutrition")]
 [assembly: System.Reflection.AssemblyTitleAttribute("VikingNutrition")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
