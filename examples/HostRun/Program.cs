@@ -13,6 +13,7 @@ using VikingLib.Stats;
 using VikingLib.UI.Hub;
 using VikingNutrition;
 using VikingNutrition.Config;
+using VikingNutrition.Core;
 
 Paths.ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
 var loader = new GameObject("BepInEx_Manager");
@@ -100,7 +101,7 @@ while ((line = System.Console.ReadLine()) != null)
             var pkg = new ZPackage();
             player.Save(pkg);
             saved = pkg.GetArray();
-            System.Console.WriteLine($"Saved the player ({saved.Length} bytes).");
+            System.Console.WriteLine($"Saved the player ({saved.Length} bytes). Nourishment: {Echoes()}");
             break;
         case "load":
             if (saved == null)
@@ -110,11 +111,11 @@ while ((line = System.Console.ReadLine()) != null)
             }
             // As on logging in again: a fresh player object is loaded from the save and spawned.
             player = Spawn(saved);
-            System.Console.WriteLine($"Loaded the player. Meals: {string.Join(", ", player.GetFoods().Select(f => $"{f.m_name} {f.m_time:0}s"))}");
+            System.Console.WriteLine($"Loaded the player. Meals: {string.Join(", ", player.GetFoods().Select(f => $"{f.m_name} {f.m_time:0}s"))}. Nourishment: {Echoes()}");
             break;
         case "die":
             player.Die();
-            System.Console.WriteLine("The player died.");
+            System.Console.WriteLine($"The player died. Nourishment: {Echoes()}");
             break;
         case "set" when words.Length > 3:
             if (plugin.Config.TryGetEntry(words[1], words[2], out var entry))
@@ -134,6 +135,9 @@ while ((line = System.Console.ReadLine()) != null)
             break;
     }
 }
+
+static string Echoes() =>
+    string.Join(", ", NutritionManager.GetActiveEchoes(Player.m_localPlayer).Select(e => $"{e.PrefabName} {e.RemainingTime:0}s left"));
 
 static GameObject Item(string prefab, string name, float health, float stamina, float eitr, float regen, float burnTime)
 {
