@@ -299,9 +299,6 @@ namespace BepInEx.Configuration
 
         public void Save()
         {
-            foreach (var entry in _entries)
-                _fileValues[entry.Section + "\n" + entry.Key] = entry.GetSerializedValue();
-
             var sb = new StringBuilder();
             var sections = new SortedDictionary<string, List<ConfigEntryBase>>(StringComparer.Ordinal);
             foreach (var entry in _entries)

@@ -149,11 +149,6 @@ namespace VikingLib.Stats
             return flat * (1f + increased) * multiplier;
         }
 
-        public static IReadOnlyList<StatModifier> GetModifiersByOwner(Player player, object owner) =>
-            player != null && _modifiers.TryGetValue(player, out var owners) && owners.TryGetValue(owner, out var list)
-                ? list
-                : (IReadOnlyList<StatModifier>)Array.Empty<StatModifier>();
-
         public static void ReplaceModifiersByOwner(Player player, object owner, IEnumerable<StatModifier> modifiers)
         {
             if (player == null)
@@ -527,8 +522,6 @@ namespace VikingLib.UI.Hub.Rendering
         private static readonly Dictionary<string, Sprite> _sprites = new Dictionary<string, Sprite>();
 
         public static void RegisterExternalSprite(string key, Sprite sprite) => _sprites[key] = sprite;
-
-        public static bool TryGetSprite(string key, out Sprite sprite) => _sprites.TryGetValue(key, out sprite);
     }
 
     /// <summary>Stands in for the hub's renderer: one indented line of text per node.</summary>
