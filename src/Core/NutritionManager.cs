@@ -1295,9 +1295,9 @@ namespace VikingNutrition.Core
             for (int i = 0; i < prefabName.Length; i++)
             {
                 var c = prefabName[i];
-                // A space is inserted before a capital that follows a non-capital, unless a space or an
-                // underscore (which becomes a space) precedes it; "CookedMeat" becomes "Cooked Meat".
-                if (i > 0 && char.IsUpper(c) && !char.IsUpper(prefabName[i - 1]) && prefabName[i - 1] != ' ' && prefabName[i - 1] != '_')
+                // A space is inserted before a capital that follows a non-capital, unless the name
+                // written so far already ends in one; "CookedMeat" becomes "Cooked Meat".
+                if (i > 0 && char.IsUpper(c) && !char.IsUpper(prefabName[i - 1]) && chars[chars.Count - 1] != ' ')
                 {
                     chars.Add(' ');
                 }
