@@ -117,7 +117,7 @@ namespace VikingNutrition
             // when the hub is closed it opens on nutrition.
             if (VikingHubRegistry.IsOpen)
             {
-                if (string.Equals(VikingHubRegistry.ActiveTabId, "nutrition", System.StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(VikingHubRegistry.ActiveTabId, NutritionHubTab.TabId, System.StringComparison.OrdinalIgnoreCase))
                 {
                     VikingHubRegistry.CloseHub();
                     if (_openedInventoryForHotkey)
@@ -128,7 +128,7 @@ namespace VikingNutrition
                 }
                 else
                 {
-                    VikingHubRegistry.SwitchTab("nutrition");
+                    VikingHubRegistry.SwitchTab(NutritionHubTab.TabId);
                 }
             }
             else
@@ -146,7 +146,7 @@ namespace VikingNutrition
                     // closing the tab keeps it open.
                     _openedInventoryForHotkey = false;
                 }
-                VikingHubRegistry.OpenHub("nutrition");
+                VikingHubRegistry.OpenHub(NutritionHubTab.TabId);
             }
         }
 
@@ -159,7 +159,7 @@ namespace VikingNutrition
             ModConfig.OnConfigChanged -= HandleConfigChanged;
 
             // The tab is unregistered before it is disposed.
-            VikingHubRegistry.UnregisterTab("nutrition");
+            VikingHubRegistry.UnregisterTab(NutritionHubTab.TabId);
             _nutritionHubTab?.Dispose();
             _nutritionHubTab = null;
 
@@ -187,11 +187,11 @@ namespace VikingNutrition
             if (_nutritionHubTab == null)
                 return;
 
-            // Uses the same "nutrition" id that Update and OnDestroy use.
+            // Uses the same TabId that Update and OnDestroy use.
             if (ModConfig.Enabled.Value)
                 VikingHubRegistry.RegisterTab(_nutritionHubTab);
             else
-                VikingHubRegistry.UnregisterTab("nutrition");
+                VikingHubRegistry.UnregisterTab(NutritionHubTab.TabId);
         }
 
         /// <summary>
