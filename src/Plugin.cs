@@ -288,9 +288,9 @@ namespace VikingNutrition
 
             // Redraws the open hub's active tab so it shows the new settings at once.
             if (VikingHubRegistry.IsOpen)
-        {
-            VikingHubRegistry.RefreshActiveTab();
+            {
+                VikingHubRegistry.RefreshActiveTab();
+            }
         }
-    }
     }
 }
