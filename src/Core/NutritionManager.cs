@@ -724,7 +724,7 @@ namespace VikingNutrition.Core
             state.PersistenceDirty = false;
             SaveToCustomData(player, state);
 
-            if (VikingNutrition.Config.ModConfig.EnableDebugLogging.Value)
+            if (ModConfig.EnableDebugLogging.Value)
             {
                 Plugin.Log.LogInfo($"[VikingNutrition] Digested '{prefabName}' (total {state.DigestedCounts[prefabName]}x). Active echoes: {state.Echoes.Count}.");
             }
@@ -789,7 +789,7 @@ namespace VikingNutrition.Core
             // Only signature stats are built for active meals; their base health, stamina and eitr
             // are not added here.
             _activeModsScratch.Clear();
-            if (VikingNutrition.Config.ModConfig.EnableSignatureStats.Value)
+            if (ModConfig.EnableSignatureStats.Value)
             {
                 var foods = player.GetFoods();
                 if (foods != null)
@@ -843,7 +843,7 @@ namespace VikingNutrition.Core
 
             // Rebuild long-term echo modifiers.
             _echoModsScratch.Clear();
-            if (VikingNutrition.Config.ModConfig.EnableLongHorizonEchoes.Value && state.Echoes.Count > 0)
+            if (ModConfig.EnableLongHorizonEchoes.Value && state.Echoes.Count > 0)
             {
                 var totalMaxH = 0f;
                 var totalMaxS = 0f;
@@ -853,7 +853,7 @@ namespace VikingNutrition.Core
                 _echoStatSumScratch.Clear();
                 _echoResistanceMultScratch.Clear();
 
-                var sigEnabled = VikingNutrition.Config.ModConfig.EnableSignatureStats.Value;
+                var sigEnabled = ModConfig.EnableSignatureStats.Value;
                 foreach (var echo in state.Echoes.Values)
                 {
                     var factor = echo.CurrentFactor;

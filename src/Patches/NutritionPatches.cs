@@ -21,7 +21,7 @@ namespace VikingNutrition.Patches
         [HarmonyPostfix]
         public static void PostfixObjectDBAwake(ObjectDB __instance)
         {
-            Data.FoodCatalog.ScanObjectDB(__instance);
+            FoodCatalog.ScanObjectDB(__instance);
         }
 
         [HarmonyPatch(typeof(ObjectDB), nameof(ObjectDB.CopyOtherDB))]
@@ -30,7 +30,7 @@ namespace VikingNutrition.Patches
         {
             // The catalog is rescanned after items are copied in from another database, so it
             // reflects the copied item list and not only the one seen at Awake.
-            Data.FoodCatalog.ScanObjectDB(__instance);
+            FoodCatalog.ScanObjectDB(__instance);
         }
 
         // ---- Food lifecycle ------------------------------------------------
@@ -39,7 +39,7 @@ namespace VikingNutrition.Patches
         [HarmonyPostfix]
         public static void PostfixPlayerUpdateFood(Player __instance, float dt, bool forceUpdate)
         {
-            Core.NutritionManager.OnUpdateFood(__instance, dt, forceUpdate);
+            NutritionManager.OnUpdateFood(__instance, dt, forceUpdate);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace VikingNutrition.Patches
         [HarmonyPrefix]
         public static void PrefixPlayerEatFood(Player __instance)
         {
-            Core.NutritionManager.OnBeforeEatFood(__instance);
+            NutritionManager.OnBeforeEatFood(__instance);
         }
 
         [HarmonyPatch(typeof(Player), nameof(Player.EatFood), new[] { typeof(ItemDrop.ItemData) })]
@@ -60,7 +60,7 @@ namespace VikingNutrition.Patches
             ItemDrop.ItemData item,
             bool __result)
         {
-            Core.NutritionManager.OnAfterEatFood(__instance, item, __result);
+            NutritionManager.OnAfterEatFood(__instance, item, __result);
         }
 
         [HarmonyPatch(typeof(Player), nameof(Player.RemoveOneFood))]
@@ -68,21 +68,21 @@ namespace VikingNutrition.Patches
         public static void PostfixPlayerRemoveOneFood(Player __instance, bool __result)
         {
             // __result tells the manager whether vanilla removed a food.
-            Core.NutritionManager.OnRemoveOneFood(__instance, __result);
+            NutritionManager.OnRemoveOneFood(__instance, __result);
         }
 
         [HarmonyPatch(typeof(Player), nameof(Player.ClearFood))]
         [HarmonyPostfix]
         public static void PostfixPlayerClearFood(Player __instance)
         {
-            Core.NutritionManager.OnClearFood(__instance);
+            NutritionManager.OnClearFood(__instance);
         }
 
         [HarmonyPatch(typeof(Player), "OnDeath")]
         [HarmonyPostfix]
         public static void PostfixPlayerOnDeath(Player __instance)
         {
-            Core.NutritionManager.OnPlayerDeath(__instance);
+            NutritionManager.OnPlayerDeath(__instance);
         }
 
         [HarmonyPatch(typeof(Player), nameof(Player.Save), new[] { typeof(ZPackage) })]
@@ -90,7 +90,7 @@ namespace VikingNutrition.Patches
         public static void PrefixPlayerSave(Player __instance)
         {
             // Prefix: runs before vanilla writes its own data.
-            Core.NutritionManager.OnPlayerSave(__instance);
+            NutritionManager.OnPlayerSave(__instance);
         }
 
         [HarmonyPatch(typeof(Player), nameof(Player.Load), new[] { typeof(ZPackage) })]
@@ -98,14 +98,14 @@ namespace VikingNutrition.Patches
         public static void PostfixPlayerLoad(Player __instance)
         {
             // Postfix: runs after vanilla has loaded its own data.
-            Core.NutritionManager.OnPlayerLoad(__instance);
+            NutritionManager.OnPlayerLoad(__instance);
         }
 
         [HarmonyPatch(typeof(Player), nameof(Player.OnSpawned), new[] { typeof(bool) })]
         [HarmonyPostfix]
         public static void PostfixPlayerOnSpawned(Player __instance)
         {
-            Core.NutritionManager.OnPlayerSpawned(__instance);
+            NutritionManager.OnPlayerSpawned(__instance);
         }
 
         // ---- Tooltips ------------------------------------------------------

@@ -33,7 +33,7 @@ namespace VikingNutrition.UI
         /// The sprite is loaded lazily and cached in a static field shared by all instances. If
         /// loading yields null, the next access tries again.
         /// </summary>
-        public Sprite HubIcon => _hubIcon ?? (_hubIcon = VikingLib.UI.Hub.VikingHubTheme.LoadEmbeddedSprite(typeof(NutritionHubTab).Assembly, "hub_nutrition.png"));
+        public Sprite HubIcon => _hubIcon ?? (_hubIcon = VikingHubTheme.LoadEmbeddedSprite(typeof(NutritionHubTab).Assembly, "hub_nutrition.png"));
 
         private enum SubView { Ledger, Achievements }
         private SubView _activeSubView = SubView.Ledger;
