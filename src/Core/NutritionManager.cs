@@ -888,7 +888,7 @@ namespace VikingNutrition.Core
                     // × 0.7 = 0.63.
                     if (NutritionStatHelper.IsResistanceStat(stat))
                     {
-                        var prevMult = _echoResistanceMultScratch.TryGetValue(stat, out var pmov) ? pmov : 1f;
+                        var prevMult = _echoResistanceMultScratch.TryGetValue(stat, out var storedMult) ? storedMult : 1f;
                         var resistanceDropMult = Mathf.Clamp(1f - statContribution, 0.2f, 1f);
                         _echoResistanceMultScratch[stat] = prevMult * resistanceDropMult;
                     }
