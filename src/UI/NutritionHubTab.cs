@@ -96,7 +96,7 @@ namespace VikingNutrition.UI
             var activeEchoes = NutritionManager.GetActiveEchoes(player);
             int uniqueDishes = NutritionManager.GetUniqueDigestedCount(player, false);
 
-            // 2. Persistent primary sub-tab bar
+            // Persistent primary sub-tab bar
             var subTabBar = new SubTabBarNode
             {
                 Id = "NutritionSubTabs",
@@ -123,7 +123,7 @@ namespace VikingNutrition.UI
             subTabBar.Tabs.Add(new FilterChip("ledger", "Nourishment Ledger", _activeSubView == SubView.Ledger));
             subTabBar.Tabs.Add(new FilterChip("achievements", $"Achievements ({unlockedCount}/{totalAchievements})", _activeSubView == SubView.Achievements));
 
-            // 3. Sub-Tab Content Views
+            // Sub-tab content views
             HubNode contentView;
             if (_activeSubView == SubView.Ledger)
             {
@@ -134,7 +134,7 @@ namespace VikingNutrition.UI
                 contentView = BuildAchievementsView(player, ctx);
             }
 
-            // 4. Compose active structure
+            // Compose active structure
             view.Root = new SplitPaneNode
             {
                 Id = "NutritionRoot",
