@@ -357,14 +357,11 @@ namespace VikingNutrition.UI
             AchievementManager.CollectActiveBonuses(player, _combinedAdditive, _combinedResistMult);
 
             // Display values
-            float totalHP = 0f;
-            float totalStam = 0f;
-            float totalEitr = 0f;
             // A missing key leaves the out value at 0, so absent vitals fall below the display
             // threshold.
-            _combinedAdditive.TryGetValue(CharacterStatType.MaxHealth, out totalHP);
-            _combinedAdditive.TryGetValue(CharacterStatType.MaxStamina, out totalStam);
-            _combinedAdditive.TryGetValue(CharacterStatType.MaxEitr, out totalEitr);
+            _combinedAdditive.TryGetValue(CharacterStatType.MaxHealth, out float totalHP);
+            _combinedAdditive.TryGetValue(CharacterStatType.MaxStamina, out float totalStam);
+            _combinedAdditive.TryGetValue(CharacterStatType.MaxEitr, out float totalEitr);
 
             // Totals must exceed 0.05 to be shown, which keeps near-zero sums from rendering as
             // "+0 HP".
