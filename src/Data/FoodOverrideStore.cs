@@ -88,7 +88,7 @@ namespace VikingNutrition.Data
             // Only negative values keep the default.
             float? baseOverride = entry.BaseMultiplierOverride >= 0f
                 ? Mathf.Clamp(entry.BaseMultiplierOverride, 0.1f, 3.0f)
-                : (float?)null;
+                : null;
 
             CharacterStatType? signature = null;
             bool clearSignature = false;
@@ -116,11 +116,11 @@ namespace VikingNutrition.Data
 
             // No clamp is applied here. If the signature is cleared, the FoodProfile constructor
             // zeroes this value anyway.
-            float? signatureValue = entry.SignatureValue >= 0f ? entry.SignatureValue : (float?)null;
-            float? longTermStrength = entry.LongTermStrength >= 0f ? Mathf.Clamp(entry.LongTermStrength, 0f, 1f) : (float?)null;
+            float? signatureValue = entry.SignatureValue >= 0f ? entry.SignatureValue : null;
+            float? longTermStrength = entry.LongTermStrength >= 0f ? Mathf.Clamp(entry.LongTermStrength, 0f, 1f) : null;
             // Unlike the other numeric fields, 0 keeps the default here, because only values above
             // zero apply. Those are clamped to 0.1–10.
-            float? longTermDurationMultiplier = entry.LongTermDurationMultiplier > 0f ? Mathf.Clamp(entry.LongTermDurationMultiplier, 0.1f, 10f) : (float?)null;
+            float? longTermDurationMultiplier = entry.LongTermDurationMultiplier > 0f ? Mathf.Clamp(entry.LongTermDurationMultiplier, 0.1f, 10f) : null;
 
             return baseProfile.WithOverride(
                 biome: biome,
